@@ -13,7 +13,7 @@ using System.Collections.Generic;
 namespace Pelnevik.Services.Tests.Users
 {
     /// <summary>
-    /// MSTest copy of the NUnit checks; setup runs once per class, not once per test.
+    /// MSTest copy of the NUnit checks; setup runs before every test, as in the NUnit fixture.
     /// </summary>
     [TestClass]
     public class MSUserServiceTest
@@ -22,13 +22,13 @@ namespace Pelnevik.Services.Tests.Users
 
         private TestContext testContextInstance;
         /// <summary>
-        /// Static because ClassInitialize is static; every test shares the same mocks and service.
+        /// Set anew by TestInitialize before every test, so no test shares another's mocks.
         /// </summary>
-        private static IRepository<User> _userRepo;
-        private static IRepository<UserRole> _userRoleRepo;
-        private static IUserService _userService;
-        private static IEncryptionService _encryptionService;
-        private static HttpContextBase _httpContext;
+        private IRepository<User> _userRepo;
+        private IRepository<UserRole> _userRoleRepo;
+        private IUserService _userService;
+        private IEncryptionService _encryptionService;
+        private HttpContextBase _httpContext;
 
         ///<summary>
         ///Gets or sets the test context which provides
@@ -50,11 +50,11 @@ namespace Pelnevik.Services.Tests.Users
 
         #region Additional test attributes
 
-        //Use ClassInitialize to run code before running the first test in the class
-        [ClassInitialize()]
-        public static void MyClassInitialize(TestContext testContext)
+        //Use TestInitialize to run code before running each test
+        [TestInitialize()]
+        public void MyTestInitialize()
         {
-            // Runs once before the first test, so both tests use one set of mocks.
+            // Runs before each test, so every test gets fresh mocks.
             _httpContext = new FakeHttpContext("localhost");
 
             _userRepo = MockRepository.GenerateMock<IRepository<User>>();
@@ -93,8 +93,8 @@ namespace Pelnevik.Services.Tests.Users
             user.PasswordSalt = saltKey;
             user.Password = passwordHash;
 
-            // The expectation is set once for the whole class, yet both tests may read Table
-            // through the service; the test order can then change what later reads return.
+            // Each test gets its own expectation for the one read of Table it makes through the
+            // service, whatever the test order.
             _userRoleRepo.Expect(x => x.Table)
                 .Return((new List<UserRole>() { adminRole, memberRole }).AsQueryable());
 
@@ -125,7 +125,7 @@ namespace Pelnevik.Services.Tests.Users
                 Password = "password"
             };
 
-            // Relies on the salted hash made in ClassInitialize; the plain password must equal the
+            // Relies on the salted hash made in TestInitialize; the plain password must equal the
             // one hashed there.
             var results = _userService.ValidateUser(user);
 

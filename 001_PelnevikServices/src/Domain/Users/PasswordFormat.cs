@@ -1,0 +1,7 @@
+namespace Pelnevik.Domain.Users
+{
+    public enum PasswordFormat
+    {
+        Clear = 0
+    }
+}
