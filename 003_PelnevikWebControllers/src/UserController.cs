@@ -58,7 +58,7 @@ namespace Pelnevik.Web.Controllers
             }
             else
             {
-                return View("index");
+                return View("Index");
             }
         }
 

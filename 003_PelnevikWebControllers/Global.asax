@@ -1,0 +1,1 @@
+<%@ Application Inherits="Pelnevik.Web.MvcApplication" Language="C#" %>
