@@ -60,18 +60,21 @@ namespace Rhino.Mocks
 
         public void Intercept(IInvocation invocation)
         {
-            var expectation = Expectations.FirstOrDefault(e => e.Method == invocation.Method
-                                                               && e.Arguments.SequenceEqual(invocation.Arguments));
             if (Recording)
             {
                 Recording = false;
                 Expectations.Add(new Expectation { Method = invocation.Method, Arguments = invocation.Arguments });
             }
-            else if (expectation != null)
+            else
             {
-                Expectations.Remove(expectation);
-                invocation.ReturnValue = expectation.Value;
-                return;
+                var expectation = Expectations.FirstOrDefault(e => e.Method == invocation.Method
+                                                                   && e.Arguments.SequenceEqual(invocation.Arguments));
+                if (expectation != null)
+                {
+                    Expectations.Remove(expectation);
+                    invocation.ReturnValue = expectation.Value;
+                    return;
+                }
             }
             var type = invocation.Method.ReturnType;
             invocation.ReturnValue = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
