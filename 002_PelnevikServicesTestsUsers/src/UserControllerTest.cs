@@ -60,13 +60,11 @@ namespace Pelnevik.Services.Tests.Users
             return controller;
         }
 
-        // The user service of a new request, over that request's session
+        // The user service of a new request, as the web application creates it
         private IUserService Service()
         {
             Request();
-            var session = (ISession)_httpContext.Items[typeof(ISession)];
-            return new UserService(new Repository<User>(session), new Repository<UserRole>(session),
-                                   new EncryptionService(), _httpContext);
+            return new ControllerFactory(_sessionFactory).CreateUserService(_httpContext);
         }
 
         private string Register(bool isAdminAccount, bool active = true)

@@ -28,16 +28,20 @@ namespace Pelnevik.Web
             if (!string.Equals(controllerName, "User", StringComparison.OrdinalIgnoreCase))
                 return base.CreateController(requestContext, controllerName);
 
-            var httpContext = requestContext.HttpContext;
+            return new UserController(CreateUserService(requestContext.HttpContext));
+        }
+
+        // The user service of a request, over the session that the request's controllers share
+        public IUserService CreateUserService(HttpContextBase httpContext)
+        {
             var session = httpContext.Items[typeof(ISession)] as ISession;
             if (session == null)
             {
                 session = _sessionFactory.OpenSession();
                 httpContext.Items[typeof(ISession)] = session;
             }
-            var userService = new UserService(new Repository<User>(session), new Repository<UserRole>(session),
-                                              new EncryptionService(), httpContext);
-            return new UserController(userService);
+            return new UserService(new Repository<User>(session), new Repository<UserRole>(session),
+                                   new EncryptionService(), httpContext);
         }
 
         public static void EndRequest(HttpContextBase httpContext)
