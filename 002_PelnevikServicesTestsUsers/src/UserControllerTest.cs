@@ -29,6 +29,7 @@ namespace Pelnevik.Services.Tests.Users
     {
         private ISessionFactory _sessionFactory;
         private FakeHttpContext _httpContext;
+        private string _administrator;
 
         [OneTimeSetUp]
         public void StartApplication()
@@ -38,6 +39,10 @@ namespace Pelnevik.Services.Tests.Users
             _sessionFactory = Database.CreateSessionFactory("Pelnevik");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             FormsAuthentication.Initialize();
+
+            // An administrator registers the users; the first registers itself while there is none
+            _administrator = Service().GetUsers().Where(u => u.IsAdminAccount).Select(u => u.Username).FirstOrDefault()
+                             ?? Register(true);
         }
 
         [TearDown]
@@ -70,7 +75,7 @@ namespace Pelnevik.Services.Tests.Users
         private string Register(bool isAdminAccount, bool active = true)
         {
             var userName = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            var result = (ContentResult)Request().Register(new RegisterModel
+            var result = (ContentResult)Request(_administrator).Register(new RegisterModel
             {
                 UserName = userName,
                 Email = userName + "@test.com",
@@ -98,6 +103,13 @@ namespace Pelnevik.Services.Tests.Users
 
             var adminName = Register(true);
             Assert.AreEqual(UserRoleNames.Administrators, Service().GetUserByName(adminName).UserRoles.Single().Name);
+
+            // A visitor sets neither the rights nor the status of its own account
+            Request().Register(new RegisterModel { UserName = "v" + adminName, Email = "v@test.com", Password = "password", IsAdminAccount = true });
+            var visitor = Service().GetUserByName("v" + adminName);
+            Assert.IsFalse(visitor.IsAdminAccount);
+            Assert.IsTrue(visitor.Active);
+            Assert.AreEqual(UserRoleNames.Members, visitor.UserRoles.Single().Name);
         }
 
         [Test]
@@ -108,6 +120,10 @@ namespace Pelnevik.Services.Tests.Users
             var result = (ContentResult)controller.Register(new RegisterModel { Email = "none@test.com", Password = "password" });
             Assert.AreEqual("Invalid input, please correct it.", result.Content);
             Assert.IsNull(Service().GetUserByEmail("none@test.com"));
+
+            var userName = Register(false);
+            result = (ContentResult)Request().Register(new RegisterModel { UserName = userName, Email = "taken@test.com", Password = "password" });
+            Assert.AreEqual("Invalid input, please correct it.", result.Content);
         }
 
         [Test]
@@ -140,7 +156,7 @@ namespace Pelnevik.Services.Tests.Users
 
             controller = Request();
             controller.ModelState.AddModelError("UserName", "The UserName field is required.");
-            Assert.AreEqual("Index", ((ViewResult)controller.LogOn(new LogOnModel())).ViewName);
+            Assert.AreEqual("", ((ViewResult)controller.LogOn(new LogOnModel())).ViewName);
         }
 
         [Test]
@@ -165,6 +181,12 @@ namespace Pelnevik.Services.Tests.Users
             var user = Service().GetUserByName(userName);
             Assert.AreEqual("new" + userName, user.Email);
             Assert.AreEqual("2 Street", user.MailingAddress);
+
+            var otherName = Register(false);
+            var otherId = Service().GetUserByName(otherName).Id;
+            result = (ContentResult)Request(userName).Profile(new UserViewModel { Id = otherId, Email = "new" + otherName });
+            Assert.AreEqual("Sorry! unable to update profile", result.Content);
+            Assert.AreEqual(otherName + "@test.com", Service().GetUserById(otherId).Email);
         }
 
         [Test]
@@ -178,8 +200,9 @@ namespace Pelnevik.Services.Tests.Users
         public void UserList_lists_the_members()
         {
             var userName = Register(false);
-            var users = (IEnumerable<UserViewModel>)((ViewResult)Request().UserList()).Model;
+            var users = (IEnumerable<UserViewModel>)((ViewResult)Request(_administrator).UserList()).Model;
             Assert.IsTrue(users.Any(u => u.Username == userName));
+            Assert.IsInstanceOf<HttpUnauthorizedResult>(Request().UserList());
         }
 
         [Test]
@@ -187,9 +210,13 @@ namespace Pelnevik.Services.Tests.Users
         {
             var userName = Register(false);
             var id = Service().GetUserByName(userName).Id;
-            Assert.AreEqual(userName, ((UserViewModel)((ViewResult)Request().Edit(id)).Model).Username);
+            Assert.AreEqual(userName, ((UserViewModel)((ViewResult)Request(_administrator).Edit(id)).Model).Username);
 
-            var result = (ContentResult)Request().Edit(new UserViewModel { Id = id, IsAdminAccount = true, Active = false, MailingAddress = "3 Lane" });
+            // Only an administrator edits
+            Assert.IsInstanceOf<HttpUnauthorizedResult>(Request(userName).Edit(new UserViewModel { Id = id, IsAdminAccount = true, Active = true }));
+            Assert.IsFalse(Service().GetUserById(id).IsAdminAccount);
+
+            var result = (ContentResult)Request(_administrator).Edit(new UserViewModel { Id = id, IsAdminAccount = true, Active = false, MailingAddress = "3 Lane" });
             Assert.AreEqual("Member information successfully updated", result.Content);
             var user = Service().GetUserById(id);
             Assert.IsTrue(user.IsAdminAccount);
@@ -202,7 +229,15 @@ namespace Pelnevik.Services.Tests.Users
         {
             var userName = Register(false);
             var id = Service().GetUserByName(userName).Id;
-            Assert.AreEqual(userName, ((UserViewModel)((ViewResult)Request().Delete(id)).Model).Username);
+
+            // Neither a member nor a GET request deletes
+            Assert.IsInstanceOf<HttpUnauthorizedResult>(Request(userName).Delete(id));
+            var controller = Request(_administrator);
+            controller.RouteData.Values["id"] = id;
+            Assert.IsFalse(controller.ActionInvoker.InvokeAction(controller.ControllerContext, "Delete"));
+            Assert.IsNotNull(Service().GetUserById(id));
+
+            Assert.AreEqual(userName, ((UserViewModel)((ViewResult)Request(_administrator).Delete(id)).Model).Username);
 
             var service = Service();
             Assert.IsNull(service.GetUserByName(userName));

@@ -58,7 +58,7 @@ namespace Pelnevik.Web.Controllers
             }
             else
             {
-                return View("Index");
+                return View();
             }
         }
 
@@ -71,8 +71,10 @@ namespace Pelnevik.Web.Controllers
         [HttpPost]
         public ActionResult Register(RegisterModel model)
         {
-            if (ModelState.IsValid)
+            if (ModelState.IsValid && _userService.GetUserByName(model.UserName) == null)
             {
+                // Only an administrator, or the first one while there is none, sets the rights and the status
+                var setByAdministrator = IsAdministrator() || !_userService.GetUsers().Any(x => x.IsAdminAccount);
                 var userinfo = new User
                 {
                     UserGuid = Guid.NewGuid(),
@@ -81,8 +83,8 @@ namespace Pelnevik.Web.Controllers
                     Password = model.Password,
                     PasswordFormat = PasswordFormat.Clear,
                     PasswordSalt = "",
-                    Active = model.Active,
-                    IsAdminAccount = model.IsAdminAccount,
+                    Active = setByAdministrator ? model.Active : true,
+                    IsAdminAccount = setByAdministrator && model.IsAdminAccount,
                     CreatedOnUtc = DateTime.UtcNow,
                     MailingAddress = model.MailingAddress
                 };
@@ -106,9 +108,9 @@ namespace Pelnevik.Web.Controllers
         {
             var userViewModel = new UserViewModel();
 
-            if (!string.IsNullOrEmpty(HttpContext.User.Identity.Name))
+            var user = _userService.GetUserByName(HttpContext.User.Identity.Name);
+            if (user != null)
             {
-                var user = _userService.GetUserByName(HttpContext.User.Identity.Name);
                 userViewModel = new UserViewModel
                 {
                     Id = user.Id,
@@ -131,7 +133,7 @@ namespace Pelnevik.Web.Controllers
             if (ModelState.IsValid)
             {
                 var user = _userService.GetUserById(model.Id);
-                if (user != null)
+                if (user != null && user.Username == HttpContext.User.Identity.Name)
                 {
                     user.Email = model.Email;
                     user.MailingAddress = model.MailingAddress;
@@ -161,6 +163,9 @@ namespace Pelnevik.Web.Controllers
 
         public ActionResult UserList()
         {
+            if (!IsAdministrator())
+                return new HttpUnauthorizedResult();
+
             var users = _userService.GetUsers().ToList().Select(
                                 x => new UserViewModel
                                     {
@@ -180,7 +185,13 @@ namespace Pelnevik.Web.Controllers
         // GET: /User/Edit/5
         public ActionResult Edit(int id)
         {
+            if (!IsAdministrator())
+                return new HttpUnauthorizedResult();
+
             var user = _userService.GetUserById(id);
+            if (user == null)
+                return HttpNotFound();
+
             var userViewModel = new UserViewModel
             {
                 Id = user.Id,
@@ -200,6 +211,9 @@ namespace Pelnevik.Web.Controllers
         [HttpPost]
         public ActionResult Edit(UserViewModel model)
         {
+            if (!IsAdministrator())
+                return new HttpUnauthorizedResult();
+
             if (ModelState.IsValid)
             {
                 var user = _userService.GetUserById(model.Id);
@@ -217,11 +231,17 @@ namespace Pelnevik.Web.Controllers
             return Content("Sorry! unable to update Member information");
         }
 
-        // GET: /User/Delete/5
-
+        // POST: /User/Delete/5
+        [HttpPost]
         public ActionResult Delete(int id)
         {
+            if (!IsAdministrator())
+                return new HttpUnauthorizedResult();
+
             var user = _userService.GetUserById(id);
+            if (user == null)
+                return HttpNotFound();
+
             _userService.DeleteUser(id);
             var userViewModel = new UserViewModel
             {
@@ -237,6 +257,13 @@ namespace Pelnevik.Web.Controllers
             };
 
             return View(userViewModel);
+        }
+
+        // Whether the signed-in user has an administrator account, as the menu tells it
+        private bool IsAdministrator()
+        {
+            var user = _userService.GetUserByName(HttpContext.User.Identity.Name);
+            return user != null && user.IsAdminAccount;
         }
     }
 }

@@ -11,14 +11,15 @@ namespace Pelnevik.Services.Security
         public virtual string CreateSaltKey(int size)
         {
             // Generate a cryptographic random number
-            var rng = new System.Security.Cryptography.RNGCryptoServiceProvider();
+            using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
+            {
+                var buff = new byte[size];
 
-            var buff = new byte[size];
+                rng.GetBytes(buff);
 
-            rng.GetBytes(buff);
-
-            // Return a Base64 string representation of the random number
-            return Convert.ToBase64String(buff);
+                // Return a Base64 string representation of the random number
+                return Convert.ToBase64String(buff);
+            }
         }
 
         /// <summary>
