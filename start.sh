@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 PORT=${PORT:-8080}
-web=$PWD/003_PelnevikWebControllers
+web=$PWD/Pelnevik.Web
 run=$(mktemp -d)
 dotnet build "$web" -nologo -v q
 sed -e "s|@PORT@|$PORT|; s|@ROOT@|$web|; s|@RUN@|$run|" nginx.conf > "$run/nginx.conf"
