@@ -68,9 +68,8 @@ namespace Pelnevik.Services.Users
             var existinguser = _userRepository.Table.OrderBy(c => c.Id).Where(c => c.Username == user.Username).FirstOrDefault();
             if (existinguser == null)
             {
-                string hashedpassword = "";
                 string saltkey = _encryptionService.CreateSaltKey(5);
-                hashedpassword = _encryptionService.CreatePasswordHash(user.Password, saltkey, Passwordformate);
+                string hashedpassword = _encryptionService.CreatePasswordHash(user.Password, saltkey, Passwordformate);
                 user.Password = hashedpassword;
                 user.PasswordSalt = saltkey;
 
@@ -118,19 +117,17 @@ namespace Pelnevik.Services.Users
 
         public virtual bool ValidateUser(User user)
         {
-            User isexistuser = null;
-            isexistuser = GetUserByName(user.Username);
-            if (isexistuser == null)
+            User existinguser = GetUserByName(user.Username);
+            if (existinguser == null)
                 return false;
 
-            string hashedpassword = "";
-            hashedpassword = _encryptionService.CreatePasswordHash(user.Password, isexistuser.PasswordSalt, Passwordformate);
-            bool userfind = (hashedpassword == isexistuser.Password) ? true : false;
+            string hashedpassword = _encryptionService.CreatePasswordHash(user.Password, existinguser.PasswordSalt, Passwordformate);
+            bool userfind = hashedpassword == existinguser.Password;
 
             if (userfind)
             {
-                isexistuser.LastLoginDateUtc = DateTime.UtcNow;
-                UpdateUser(isexistuser);
+                existinguser.LastLoginDateUtc = DateTime.UtcNow;
+                UpdateUser(existinguser);
             }
 
             return userfind;
